@@ -1,0 +1,108 @@
+using Downloader;
+
+using System;
+using System.Net;
+using System.Threading.Tasks;
+
+namespace OfflinePatcher.Core
+{
+    /// <summary>
+    /// Центральный элемент скачивания. 1 экземпляр для процессов скачивания, 
+    /// которые идут в один момент.
+    /// </summary>
+    public class DownloadHandler : IDisposable
+    {
+
+        private readonly DownloadService _downloader;
+
+        private readonly DownloadConfiguration _downloadOpt = new()
+        {
+            BufferBlockSize = 10240,
+            ChunkCount = 1,
+            Timeout = 3000,
+            ClearPackageOnCompletionWithFailure = true,
+            MinimumSizeOfChunking = 1024,
+            ReserveStorageSpaceBeforeStartingDownload = true
+        };
+
+        public DownloadHandler()
+        {
+            _downloader = new DownloadService(_downloadOpt);
+        }
+
+        /// <summary>
+        /// Start downloading a file from the URL.
+        /// </summary>
+        /// <param name="url">url - архива</param>
+        /// <param name="path">path - путь сохранения</param>
+        /// <returns></returns>
+        public async Task<bool> StartDownload(string url, string path)
+        {
+            var webResponse = await NetworkManager.RemoteUrlExists(url);
+            if (webResponse is HttpStatusCode.NotFound or HttpStatusCode.RequestTimeout)
+            {
+                LogHelper.LogWarning($"{url}{webResponse} ERROR");
+                return false;
+            }
+
+            try
+            {
+                if (System.IO.File.Exists(path))
+                {
+                    LogHelper.LogInfo($"Удаление файла {path}");
+                    System.IO.File.Delete(path);
+                }
+            }
+            catch
+            {
+                {
+                    LogHelper.LogWarning($"Не удалось удалить файл {path}");
+                    return false;
+                }
+
+            }
+            await _downloader.DownloadFileTaskAsync(url, path);
+            return true;
+        }
+
+
+        public DownloadService GetDownloadService()
+        {
+            return _downloader;
+        }
+
+        // Метод для ставки скачивания на паузу
+        public void Pause()
+        {
+            _downloader.Pause();
+        }
+
+        // Метод для возобновления скачивания
+        public void Resume()
+        {
+            _downloader.Resume();
+        }
+
+        // Метод для отмены скачивания
+        public void StopDownload(string downloadUid)
+        {
+            _downloader.CancelAsync();
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                _downloader?.Package?.Storage?.Dispose();
+                _downloader?.Package?.Clear();
+                _downloader?.Pause();
+                _downloader?.Clear();
+            }
+            catch (Exception e)
+            {
+                LogHelper.LogError("Can't Dispose _downloader", e);
+            }
+        }
+    }
+
+}

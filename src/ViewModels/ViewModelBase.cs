@@ -1,0 +1,8 @@
+using ReactiveUI;
+
+namespace OfflinePatcher.ViewModels
+{
+    public class ViewModelBase : ReactiveObject
+    {
+    }
+}
