@@ -30,6 +30,12 @@ namespace OfflinePatcher.Core
         /// </summary>
         public static string DistrFolderPath => Path.Combine(UpdatesFolderPath, "Distr");
 
+        /// <summary>
+        /// Адрес сервера обновлений, из переменной окружения OFFLINEPATCHER_UPDATES_URL.
+        /// </summary>
+        public static string UpdatesUrl =>
+            (Environment.GetEnvironmentVariable("OFFLINEPATCHER_UPDATES_URL") ?? "http://updates.example/patches").TrimEnd('/');
+
         public static readonly Dictionary<IconType, Bitmap> Icons = new()
         {
             {

@@ -80,7 +80,7 @@ namespace OfflinePatcher.Core
 
         public static string GetDistrUrl(string distrName)
         {
-            return $"http://updates.example/patches/Packages/{distrName}";
+            return $"{AppSettings.UpdatesUrl}/Packages/{distrName}";
         }
     }
 }

@@ -28,7 +28,7 @@ namespace OfflinePatcher.Installs
             return result;
         }
 
-        public static (string file, string version) GetArgs(string patch)
+        public static (string name, string args) GetArgs(string patch)
         {
             var fileToMergeWith = patch[(patch.IndexOf("file:") + 6)..(patch.IndexOf("keys:") - 2)];
             var fileVersion = patch[(patch.IndexOf("keys:") + 6)..(patch.IndexOf("version:") - 2)];

@@ -83,7 +83,7 @@ public class ProgressBarWindowViewModel : ViewModelBase
             {
                 await InstallUpdates();
             }
-            Result = ProgressResult.Success;
+            Result = ProgressResult.Completed;
             Close();
         }
         catch (Exception e)
@@ -256,10 +256,9 @@ public class ProgressBarWindowViewModel : ViewModelBase
             urlListToCountSize.Add(url);
         }
 
-        var (allUpdatesSize, allDistrsSize) = 
+        var (allSize, _) = 
             await DownloadHelper.GetAllDownloadsSize(urlListToCountSize, distinctDistrNames);
 
-        var allSize = allUpdatesSize + allDistrsSize;
         var freeSpace = DriveManager.GetFreeSpace(AppSettings.UpdatesFolderPath);
         if (!DriveManager.IsSpaceDriveAvailable(allSize, AppSettings.UpdatesFolderPath))
             throw new Exception("Недостаточно места!");

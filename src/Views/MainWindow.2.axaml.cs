@@ -34,8 +34,9 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Builds one update card. Its bindings (Title, DownloadText, DownloadTextColor, IsDownloaded,
-    /// IsDownloadVisible, UpdateTask) resolve against whatever DataContext the card receives.
+    /// Builds one update card. Its bindings (Title, ProductStatus, ProductStatusForeground,
+    /// SuccessIconIsVisible, ActionButtonIsVisible, ActionButtonClickCommand) resolve against
+    /// whatever DataContext the card receives.
     /// </summary>
     private static Control BuildDownloadItem()
     {
@@ -88,8 +89,8 @@ public partial class MainWindow : Window
         };
         textPanel.Children.Add(downloadText);
         downloadText.Bind(TextBlock.FontFamilyProperty, downloadText.GetResourceObservable("PTSansFont"));
-        downloadText.Bind(TextBlock.ForegroundProperty, new Binding("DownloadTextColor"));
-        downloadText.Bind(TextBlock.TextProperty, new Binding("DownloadText"));
+        downloadText.Bind(TextBlock.ForegroundProperty, new Binding("ProductStatusForeground"));
+        downloadText.Bind(TextBlock.TextProperty, new Binding("ProductStatus"));
 
         var successImage = new Image
         {
@@ -102,9 +103,9 @@ public partial class MainWindow : Window
         };
         panel.Children.Add(successImage);
         // The tick and the download button sit in the same right-aligned spot with the same 36 px
-        // right margin. They are meant to be shown one at a time through IsDownloaded and
-        // IsDownloadVisible, and if both are true they overlap.
-        successImage.Bind(Visual.IsVisibleProperty, new Binding("IsDownloaded"));
+        // right margin. They are meant to be shown one at a time through SuccessIconIsVisible and
+        // ActionButtonIsVisible, and if both are true they overlap.
+        successImage.Bind(Visual.IsVisibleProperty, new Binding("SuccessIconIsVisible"));
 
         var downloadButton = new Button
         {
@@ -117,8 +118,8 @@ public partial class MainWindow : Window
             CornerRadius = new CornerRadius(0, 0, 0, 0)
         };
         panel.Children.Add(downloadButton);
-        downloadButton.Bind(Visual.IsVisibleProperty, new Binding("IsDownloadVisible"));
-        downloadButton.Bind(Button.CommandProperty, new Binding("UpdateTask"));
+        downloadButton.Bind(Visual.IsVisibleProperty, new Binding("ActionButtonIsVisible"));
+        downloadButton.Bind(Button.CommandProperty, new Binding("ActionButtonClickCommand"));
         downloadButton.Padding = new Thickness(0, 0, 0, 0);
         downloadButton.BorderThickness = new Thickness(0, 0, 0, 0);
 

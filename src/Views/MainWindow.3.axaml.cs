@@ -11,29 +11,16 @@ using Avalonia.Media.Imaging;
 using Avalonia.Media.Immutable;
 using Avalonia.Platform;
 using Avalonia.Styling;
-using Avalonia.Themes.Fluent;
-
-using CommunityToolkit.Mvvm.DependencyInjection;
-
-using Microsoft.Extensions.DependencyInjection;
-
-using OfflinePatcher.Dependency.Services;
-
-using ReactiveUI;
 
 namespace OfflinePatcher.Views;
 
 public partial class MainWindow : Window {
-    public MainWindow() {
-        InitializeComponent();
-    }
-
     private partial class DownloadItemTemplate {
         private const string AssetRoot = "avares://OfflinePatcher";
 
         /// <summary>
         /// Builds one package card. Only the successIcon and installButton visibility bindings
-        /// ("IsInstalled" and "CanInstall") decide which one shows, and nothing here keeps them
+        /// ("SuccessIconIsVisible" and "ActionButtonIsVisible") decide which one shows, and nothing here keeps them
         /// exclusive. If both are true, both overlap at the right edge.
         /// </summary>
         public static object Build(IServiceProvider services) {
@@ -67,7 +54,7 @@ public partial class MainWindow : Window {
                 LineHeight = 20
             };
             ApplyFont(title, "RobotoFont", services);
-            title.Bind(TextBlock.TextProperty, new Binding("Name"));
+            title.Bind(TextBlock.TextProperty, new Binding("Title"));
             textStack.Children.Add(title);
 
             var status = new TextBlock {
@@ -76,8 +63,8 @@ public partial class MainWindow : Window {
                 LineHeight = 24
             };
             ApplyFont(status, "PTSansFont", services);
-            status.Bind(TextBlock.ForegroundProperty, new Binding("StatusColor"));
-            status.Bind(TextBlock.TextProperty, new Binding("Status"));
+            status.Bind(TextBlock.ForegroundProperty, new Binding("ProductStatusForeground"));
+            status.Bind(TextBlock.TextProperty, new Binding("ProductStatus"));
             textStack.Children.Add(status);
 
             var successIcon = new Image {
@@ -88,7 +75,7 @@ public partial class MainWindow : Window {
                 HorizontalAlignment = HorizontalAlignment.Right,
                 Source = LoadBitmap("/Assets/Images/Download/success-icon.png")
             };
-            successIcon.Bind(Visual.IsVisibleProperty, new Binding("IsInstalled"));
+            successIcon.Bind(Visual.IsVisibleProperty, new Binding("SuccessIconIsVisible"));
             panel.Children.Add(successIcon);
 
             var installButton = new Button {
@@ -100,8 +87,8 @@ public partial class MainWindow : Window {
                 HorizontalAlignment = HorizontalAlignment.Right,
                 CornerRadius = new CornerRadius(0)
             };
-            installButton.Bind(Visual.IsVisibleProperty, new Binding("CanInstall"));
-            installButton.Bind(Button.CommandProperty, new Binding("InstallCommand"));
+            installButton.Bind(Visual.IsVisibleProperty, new Binding("ActionButtonIsVisible"));
+            installButton.Bind(Button.CommandProperty, new Binding("ActionButtonClickCommand"));
             installButton.Padding = new Thickness(0);
             installButton.BorderThickness = new Thickness(0);
             AddButtonStyles(installButton);
