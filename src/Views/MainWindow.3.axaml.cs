@@ -20,8 +20,8 @@ public partial class MainWindow : Window {
 
         /// <summary>
         /// Builds one package card. Only the successIcon and installButton visibility bindings
-        /// ("SuccessIconIsVisible" and "ActionButtonIsVisible") decide which one shows, and nothing here keeps them
-        /// exclusive. If both are true, both overlap at the right edge.
+        /// ("SuccessIconIsVisible" and "ActionButtonIsVisible") decide which one shows, and nothing
+        /// here keeps them exclusive. If both are true, both overlap at the right edge.
         /// </summary>
         public static object Build(IServiceProvider services) {
             var card = new Border {
