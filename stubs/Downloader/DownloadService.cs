@@ -81,7 +81,6 @@ namespace Downloader
             }
             catch when (configuration.ClearPackageOnCompletionWithFailure)
             {
-                Package.Storage?.Dispose();
                 File.Delete(path);
                 throw;
             }
