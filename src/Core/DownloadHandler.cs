@@ -1,6 +1,7 @@
 using Downloader;
 
 using System;
+using System.ComponentModel;
 using System.Net;
 using System.Threading.Tasks;
 
@@ -61,7 +62,17 @@ namespace OfflinePatcher.Core
                 }
 
             }
+            // The service reports a failed or cancelled download by this event, not by an exception.
+            AsyncCompletedEventArgs? completed = null;
+            EventHandler<AsyncCompletedEventArgs> onCompleted = (_, e) => completed = e;
+            _downloader.DownloadFileCompleted += onCompleted;
             await _downloader.DownloadFileTaskAsync(url, path);
+            _downloader.DownloadFileCompleted -= onCompleted;
+            if (completed is not { Error: null, Cancelled: false })
+            {
+                LogHelper.LogWarning($"Не удалось скачать {url}: {completed?.Error?.Message}");
+                return false;
+            }
             return true;
         }
 
@@ -97,6 +108,7 @@ namespace OfflinePatcher.Core
                 _downloader?.Package?.Clear();
                 _downloader?.Pause();
                 _downloader?.Clear();
+                _downloader?.Dispose();
             }
             catch (Exception e)
             {

@@ -46,7 +46,7 @@ namespace OfflinePatcher.Core
             if (!DriveManager.IsSpaceDriveAvailable(totalSpaceNeedBytes, downloadPath))
                 throw new Exception("Недостаточно места!");
 
-            var _downloadHandler = new DownloadHandler();
+            using var _downloadHandler = new DownloadHandler();
 
             if (!await _downloadHandler.StartDownload(updateUrl, downloadPath))
                 throw new Exception($"Ошибка при скачивании патча {updateUrl}");

@@ -24,8 +24,10 @@ namespace OfflinePatcher.Installs
 
                 LogHelper.LogInfo($"{pathToDistr} код выхода {currentProcess.ExitCode}");
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                LogHelper.LogError($"Не удалось установить пакет {pathToDistr}", e);
+                throw;
             }
         }
 
@@ -40,8 +42,10 @@ namespace OfflinePatcher.Installs
                 }
                 catch (Exception e)
                 {
-                    LogHelper.LogError($"Can't kill driver process {currentProcess.Id}", e);
+                    LogHelper.LogError("Can't kill driver process", e);
                 }
+
+                currentProcess.Dispose();
             }
         }
     }

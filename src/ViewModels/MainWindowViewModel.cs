@@ -158,6 +158,7 @@ public class MainWindowViewModel : ViewModelBase
             if (hasUpdate)
             {
                 product.UpdateStatus = UpdateStatus.HasUpdate;
+                product.IsLastVersion = false;
             }
             else if (product.Updates.Count > 0)
             {
@@ -264,9 +265,8 @@ public class MainWindowViewModel : ViewModelBase
             foreach (var link in links)
             {
                 var fileName = await NetworkManager.GetFileName(link);
-                // Dictionary.Add throws on a duplicate link, so the same link returned for two
-                // requested names aborts the whole check.
-                availFullUpdates.Add(link, fileName);
+                // The same link may come back for two requested names; it is kept once.
+                availFullUpdates.TryAdd(link, fileName);
             }
         }
 
@@ -353,9 +353,15 @@ public class MainWindowViewModel : ViewModelBase
 
             if (_internetExists)
             {
-                await CheckForUpdates();
-                DownloadInProgressPanelIsVisible = false;
-                DownloadInfoPanelIsVisible = true;
+                try
+                {
+                    await CheckForUpdates();
+                    DownloadInfoPanelIsVisible = true;
+                }
+                finally
+                {
+                    DownloadInProgressPanelIsVisible = false;
+                }
             }
             else
             {

@@ -118,7 +118,7 @@ public class ProgressBarWindowViewModel : ViewModelBase
         }
 
         totalSize = updateEntries.Values.Sum();
-        var smallPartForDistr = totalSize / 10;
+        var smallPartForDistr = Math.Max(totalSize / 10, 1);
 
         totalSize += product.DistrData.Count * smallPartForDistr;
         MaxProgressValue = totalSize;
@@ -222,7 +222,7 @@ public class ProgressBarWindowViewModel : ViewModelBase
         foreach (var fullUpdate in distinctFullUpdates)
         {
             var patchFilePath = Path.Combine(AppSettings.UpdatesFolderPath, fullUpdate.Value);
-            var witchPatchFile = product.Updates.Contains(patchFilePath);
+            var witchPatchFile = product.Updates.Select(Path.GetFullPath).Contains(patchFilePath);
             if(File.Exists(patchFilePath) && witchPatchFile)
                 fullUpdatesToRemove.Add(fullUpdate.Key);
         }

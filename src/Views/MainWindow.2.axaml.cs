@@ -18,7 +18,8 @@ public partial class MainWindow : Window
     {
         // The path is appended directly, so it must start with "/". Opening a missing asset throws
         // while the card is being built.
-        return new Bitmap(AssetLoader.Open(new Uri("avares://OfflinePatcher" + path)));
+        using var stream = AssetLoader.Open(new Uri("avares://OfflinePatcher" + path));
+        return new Bitmap(stream);
     }
 
     /// <summary>

@@ -198,7 +198,8 @@ public partial class MainWindow : Window {
         /// included in the build, or AssetLoader.Open throws while the card is being built.
         /// </summary>
         private static Bitmap LoadBitmap(string path) {
-            return new Bitmap(AssetLoader.Open(new Uri(AssetRoot + path)));
+            using var stream = AssetLoader.Open(new Uri(AssetRoot + path));
+            return new Bitmap(stream);
         }
 
         /// <summary>

@@ -1,6 +1,8 @@
 // Stand-in for the NuGet package "Downloader", which the registry here does not serve.
-// Only the members that OfflinePatcher calls: one HTTP stream a file, no chunking.
+// Only the members that OfflinePatcher calls: one HTTP stream a file, no chunking. As the package does,
+// a download that fails or is cancelled does not throw: DownloadFileCompleted tells how it ended.
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
@@ -35,7 +37,7 @@ namespace Downloader
         public long ReceivedBytesSize { get; init; }
     }
 
-    public class DownloadService
+    public class DownloadService : IDisposable
     {
         private static readonly HttpClient httpClient = new() { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
         private readonly DownloadConfiguration configuration;
@@ -50,6 +52,8 @@ namespace Downloader
         public DownloadPackage Package { get; } = new();
 
         public event EventHandler<DownloadProgressChangedEventArgs>? DownloadProgressChanged;
+
+        public event EventHandler<AsyncCompletedEventArgs>? DownloadFileCompleted;
 
         public async Task DownloadFileTaskAsync(string url, string path)
         {
@@ -79,15 +83,19 @@ namespace Downloader
                 storage.SetLength(received);
                 DownloadProgressChanged?.Invoke(this, new() { TotalBytesToReceive = received, ReceivedBytesSize = received });
             }
-            catch when (configuration.ClearPackageOnCompletionWithFailure)
+            catch (Exception e)
             {
-                File.Delete(path);
-                throw;
+                if (configuration.ClearPackageOnCompletionWithFailure)
+                    File.Delete(path);
+                DownloadFileCompleted?.Invoke(this, new AsyncCompletedEventArgs(e, e is OperationCanceledException, Package));
+                return;
             }
             finally
             {
                 Package.Clear();
             }
+
+            DownloadFileCompleted?.Invoke(this, new AsyncCompletedEventArgs(null, false, Package));
         }
 
         public void Pause()
@@ -113,6 +121,12 @@ namespace Downloader
             Resume();
             cancellation = new CancellationTokenSource();
             Package.Clear();
+        }
+
+        /// <summary>Cancels what runs, lifts a pause and lets go of the file; safe to call again.</summary>
+        public void Dispose()
+        {
+            Clear();
         }
 
         private async Task<int> ReadBlock(Stream source, byte[] buffer, CancellationToken token)

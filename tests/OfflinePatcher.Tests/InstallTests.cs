@@ -29,7 +29,7 @@ public class InstallTests
     }
 
     [AvaloniaFact]
-    public async Task Install_of_a_patch_that_does_not_match_its_list_ends_in_error()
+    public async Task Install_of_a_patch_that_does_not_match_its_list_or_a_missing_package_ends_in_error()
     {
         await using var folder = new TestFolder();
         var files = new Dictionary<string, string> { ["version.txt"] = "2", ["data.dat"] = "data" };
@@ -45,6 +45,13 @@ public class InstallTests
             await viewModel.OnLoaded();
             Assert.Equal(ProgressResult.Error, viewModel.Result);
         }
+
+        var withPackage = new Product(folder.MakeProduct("INSB", "1"));
+        withPackage.Updates.Add(folder.MakePatch("Updates/INSB_2.patch", files));
+        withPackage.DistrData.Add("file: missing.exe, keys: /quiet, version: 1.0");
+        var install = new ProgressBarWindowViewModel(withPackage, ProgressType.Install);
+        await install.OnLoaded();
+        Assert.Equal(ProgressResult.Error, install.Result);
     }
 
     [AvaloniaFact]
