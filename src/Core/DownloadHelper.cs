@@ -46,9 +46,9 @@ namespace OfflinePatcher.Core
             if (!DriveManager.IsSpaceDriveAvailable(totalSpaceNeedBytes, downloadPath))
                 throw new Exception("Недостаточно места!");
 
-            using var _downloadHandler = new DownloadHandler();
+            using var downloadHandler = new DownloadHandler();
 
-            if (!await _downloadHandler.StartDownload(updateUrl, downloadPath))
+            if (!await downloadHandler.StartDownload(updateUrl, downloadPath))
                 throw new Exception($"Ошибка при скачивании патча {updateUrl}");
 
             return patchName;

@@ -30,10 +30,10 @@ namespace OfflinePatcher.Installs
 
         public static (string name, string args) GetArgs(string patch)
         {
-            var fileToMergeWith = patch[(patch.IndexOf("file:") + 6)..(patch.IndexOf("keys:") - 2)];
-            var fileVersion = patch[(patch.IndexOf("keys:") + 6)..(patch.IndexOf("version:") - 2)];
+            var name = patch[(patch.IndexOf("file:") + 6)..(patch.IndexOf("keys:") - 2)];
+            var args = patch[(patch.IndexOf("keys:") + 6)..(patch.IndexOf("version:") - 2)];
 
-            return (fileToMergeWith, fileVersion);
+            return (name, args);
         }
     }
 }

@@ -275,11 +275,11 @@ public class MainWindowViewModel : ViewModelBase
             // For each patch link that also has a companion ".txt" file, that file is fetched,
             // parsed into installer-package lines, then removed from the updates folder; any
             // status other than NotFound is treated as present.
-            var versionLink = link + ".txt";
-            var versionTest = await NetworkManager.RemoteUrlExists(versionLink);
-            if (versionTest != HttpStatusCode.NotFound)
+            var distrUrl = link + ".txt";
+            var distrUrlStatus = await NetworkManager.RemoteUrlExists(distrUrl);
+            if (distrUrlStatus != HttpStatusCode.NotFound)
             {
-                var result = await DownloadHelper.DownloadUpdateFile(versionLink);
+                var result = await DownloadHelper.DownloadUpdateFile(distrUrl);
                 var downloadPath = Path.Combine(AppSettings.UpdatesFolderPath, result);
                 var distrList = await InstallPatchTxt.DoUpdate(downloadPath);
 
@@ -318,7 +318,7 @@ public class MainWindowViewModel : ViewModelBase
         for (var i = product.DistrData.Count - 1; i >= 0; i--)
         {
             var downloadedDistr = product.DistrData[i];
-            var downloadedDistrName = InstallPatchTxt.GetArgs(downloadedDistr).Item1;
+            var downloadedDistrName = InstallPatchTxt.GetArgs(downloadedDistr).name;
             var distrPath = Path.Combine(AppSettings.DistrFolderPath, downloadedDistrName);
             if (!File.Exists(distrPath))
             {
@@ -487,11 +487,11 @@ public class MainWindowViewModel : ViewModelBase
         }
     }
 
-    private async Task InstallUpdate(Product productToDownload)
+    private async Task InstallUpdate(Product productToInstall)
     {
         try
         {
-            var progressResult = await ProgressBarWindow.ShowInstallProgressWindow(productToDownload);
+            var progressResult = await ProgressBarWindow.ShowInstallProgressWindow(productToInstall);
 
             if (progressResult == ProgressResult.Cancelled)
             {
@@ -502,20 +502,20 @@ public class MainWindowViewModel : ViewModelBase
             {
                 // Version data is refreshed before the lists are cleared, and the cleanup below
                 // must run while Updates and DistrData still name the files to remove.
-                productToDownload.UpdateVersionInfo();
+                productToInstall.UpdateVersionInfo();
 
-                productToDownload.InstallStatus = InstallStatus.Installed;
+                productToInstall.InstallStatus = InstallStatus.Installed;
 
-                var messageResult = await MessageBoxWindow.ShowInstallResultWindow(productToDownload.Title);
+                var messageResult = await MessageBoxWindow.ShowInstallResultWindow(productToInstall.Title);
                 if (messageResult == MessageBoxResult.Yes)
                 {
-                    await DeleteUnusedFiles([productToDownload]);
+                    await DeleteUnusedFiles([productToInstall]);
                 }
 
-                productToDownload.Updates.Clear();
-                productToDownload.DistrData.Clear();
+                productToInstall.Updates.Clear();
+                productToInstall.DistrData.Clear();
 
-                productToDownload.WasInstalled = true;
+                productToInstall.WasInstalled = true;
 
                 await SaveProductInfoToFile();
             }
@@ -559,14 +559,14 @@ public class MainWindowViewModel : ViewModelBase
 
                 foreach (var distrLine in product.DistrData)
                 {
-                    var distrName = InstallPatchTxt.GetArgs(distrLine).Item1;
+                    var distrName = InstallPatchTxt.GetArgs(distrLine).name;
                     var distrIsUsed = false;
 
                     foreach (var otherProduct in otherProducts)
                     {
                         foreach (var otherDistrLine in otherProduct.DistrData)
                         {
-                            if (InstallPatchTxt.GetArgs(otherDistrLine).Item1 == distrName)
+                            if (InstallPatchTxt.GetArgs(otherDistrLine).name == distrName)
                             {
                                 distrIsUsed = true;
                                 break;
@@ -634,7 +634,7 @@ public class MainWindowViewModel : ViewModelBase
     /// </summary>
     private string[] FindPatcherPaths()
     {
-        var editorPaths = new List<string>();
+        var patcherPaths = new List<string>();
         var programFilesPaths = new[]
         {
             Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)),
@@ -651,11 +651,11 @@ public class MainWindowViewModel : ViewModelBase
         {
             if (Directory.Exists(companyFolderPath))
             {
-                editorPaths.AddRange(Directory.GetFiles(companyFolderPath, "IxranorPatcher.exe", SearchOption.AllDirectories));
+                patcherPaths.AddRange(Directory.GetFiles(companyFolderPath, "IxranorPatcher.exe", SearchOption.AllDirectories));
             }
         }
 
-        return editorPaths.Select(x => Directory.GetParent(x)!.FullName).ToArray();
+        return patcherPaths.Select(x => Directory.GetParent(x)!.FullName).ToArray();
     }
 
     /// <summary>

@@ -24,9 +24,9 @@ public class ProgressBarWindowViewModel : ViewModelBase
     private string progressText = "Подготовка...";
     private readonly DownloadHelper downloadHelper;
     private readonly Product product;
-    private long tempReceivedSize;
-    private DownloadHandler webClient;
-    private long tempTotalSize;
+    private long completedProgress;
+    private DownloadHandler downloadHandler;
+    private long currentFileSize;
 
     public ICommand CloseWindowCommand { get; private set; }
     public ICommand OnLoadedCommand { get; private set; }
@@ -123,12 +123,12 @@ public class ProgressBarWindowViewModel : ViewModelBase
         totalSize += product.DistrData.Count * smallPartForDistr;
         MaxProgressValue = totalSize;
         SetProgressValue(0);
-        tempReceivedSize = 0;
+        completedProgress = 0;
 
         foreach (var filename in product.Updates)
         {
             await InstallPatch.DoUpdate(product, filename, InstallProgressChanged);
-            tempReceivedSize += updateEntries[filename];
+            completedProgress += updateEntries[filename];
         }
         
         foreach (var distrData in product.DistrData)
@@ -138,8 +138,8 @@ public class ProgressBarWindowViewModel : ViewModelBase
             var filePath = Path.Combine(AppSettings.DistrFolderPath, name);
             await installDriver.DoUpdate(filePath, args);
             
-            tempReceivedSize += smallPartForDistr;
-            SetProgressValue(tempReceivedSize);
+            completedProgress += smallPartForDistr;
+            SetProgressValue(completedProgress);
         }
     }
     private async Task DownloadUpdates()
@@ -222,8 +222,8 @@ public class ProgressBarWindowViewModel : ViewModelBase
         foreach (var fullUpdate in distinctFullUpdates)
         {
             var patchFilePath = Path.Combine(AppSettings.UpdatesFolderPath, fullUpdate.Value);
-            var witchPatchFile = product.Updates.Select(Path.GetFullPath).Contains(patchFilePath);
-            if(File.Exists(patchFilePath) && witchPatchFile)
+            var patchIsRecorded = product.Updates.Select(Path.GetFullPath).Contains(patchFilePath);
+            if(File.Exists(patchFilePath) && patchIsRecorded)
                 fullUpdatesToRemove.Add(fullUpdate.Key);
         }
 
@@ -235,8 +235,8 @@ public class ProgressBarWindowViewModel : ViewModelBase
         {
             var fileName = InstallPatchTxt.GetArgs(distr).name;
             var filePathDistr = Path.Combine(AppSettings.DistrFolderPath, fileName);
-            var whichDistr = product.DistrData.Contains(distr);
-            if (File.Exists(filePathDistr) && whichDistr)
+            var distrIsRecorded = product.DistrData.Contains(distr);
+            if (File.Exists(filePathDistr) && distrIsRecorded)
                 distrHashRemove.Add(distr);
         }
 
@@ -266,10 +266,10 @@ public class ProgressBarWindowViewModel : ViewModelBase
         //set new max progressbar to 100%
         MaxProgressValue = allSize;
         SetProgressValue(0);
-        tempReceivedSize = 0;
+        completedProgress = 0;
 
-        webClient = new DownloadHandler();
-        webClient.GetDownloadService().DownloadProgressChanged += DownloadServiceOnDownloadProgressChanged;
+        downloadHandler = new DownloadHandler();
+        downloadHandler.GetDownloadService().DownloadProgressChanged += DownloadServiceOnDownloadProgressChanged;
 
         //download patches
         var patcherAppFolder = $"{Directory.GetParent(Environment.ProcessPath).FullName}{Path.DirectorySeparatorChar}";
@@ -279,11 +279,11 @@ public class ProgressBarWindowViewModel : ViewModelBase
             LogHelper.LogInfo($"Начало скачивания патча {fullUpdate.Key}");
 
             var pathWithName = Path.Combine(patchFolder, fullUpdate.Value);
-            if (!await webClient.StartDownload(fullUpdate.Key, pathWithName))
+            if (!await downloadHandler.StartDownload(fullUpdate.Key, pathWithName))
                 throw new Exception($"Ошибка при скачивании патча {fullUpdate.Key}");
 
-            tempReceivedSize += tempTotalSize;
-            SetProgressValue(tempReceivedSize);
+            completedProgress += currentFileSize;
+            SetProgressValue(completedProgress);
 
             patchDownloads.Add(fullUpdate.Key, pathWithName.Replace(patcherAppFolder, ""));
 
@@ -300,11 +300,11 @@ public class ProgressBarWindowViewModel : ViewModelBase
 
             var name = await NetworkManager.GetFileName(distrUrl);
             var pathWithName = Path.Combine(distrFolder, name);
-            if (!await webClient.StartDownload(distrUrl, pathWithName))
+            if (!await downloadHandler.StartDownload(distrUrl, pathWithName))
                 throw new Exception($"Ошибка при скачивании дистрибутива {distrUrl}");
 
-            tempReceivedSize += tempTotalSize;
-            SetProgressValue(tempReceivedSize);
+            completedProgress += currentFileSize;
+            SetProgressValue(completedProgress);
             LogHelper.LogInfo($"Дистрибутив {distrUrlRaw} успешно загружен по пути {pathWithName}");
         }
 
@@ -312,22 +312,22 @@ public class ProgressBarWindowViewModel : ViewModelBase
         foreach (var distrUpdate in distinctDistrs)
             product.DistrData.Add(distrUpdate);
 
-        foreach (var distrUpdate in distinctFullUpdates)
+        foreach (var fullUpdate in distinctFullUpdates)
         {
-            if (patchDownloads.TryGetValue(distrUpdate.Key, out var path))
+            if (patchDownloads.TryGetValue(fullUpdate.Key, out var path))
                 product.Updates.Add(path);
         }
     }
 
     private void DownloadServiceOnDownloadProgressChanged(object? sender, DownloadProgressChangedEventArgs e)
     {
-        tempTotalSize = e.TotalBytesToReceive;
-        SetProgressValue(tempReceivedSize + e.ReceivedBytesSize);
+        currentFileSize = e.TotalBytesToReceive;
+        SetProgressValue(completedProgress + e.ReceivedBytesSize);
     }
 
     private void InstallProgressChanged(long currentProgress)
     {
-        SetProgressValue(tempReceivedSize + currentProgress);
+        SetProgressValue(completedProgress + currentProgress);
     }
 
     private void SetProgressValue(long newValue)
@@ -357,6 +357,6 @@ public class ProgressBarWindowViewModel : ViewModelBase
     private void Close()
     {
         ClosingRequest?.Invoke(this, null);
-        webClient?.Dispose();
+        downloadHandler?.Dispose();
     }
 }

@@ -15,7 +15,7 @@ using Avalonia.Styling;
 namespace OfflinePatcher.Views;
 
 public partial class MainWindow : Window {
-    private partial class DownloadItemTemplate {
+    private partial class InstallItemTemplate {
         private const string AssetRoot = "avares://OfflinePatcher";
 
         /// <summary>

@@ -21,6 +21,6 @@ public partial class MainWindow : Window
         SearchProductListBox.ItemTemplate = new FuncDataTemplate<Product>((_, _) => BuildDownloadItem());
         DownloadProductListBox.ItemTemplate = SearchProductListBox.ItemTemplate;
         InstallProductListBox.ItemTemplate = new FuncDataTemplate<Product>((_, _) =>
-            (Control)DownloadItemTemplate.Build(XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null)));
+            (Control)InstallItemTemplate.Build(XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null)));
     }
 }
