@@ -56,12 +56,10 @@ namespace OfflinePatcher.Core
             }
             catch
             {
-                {
-                    LogHelper.LogWarning($"Не удалось удалить файл {path}");
-                    return false;
-                }
-
+                LogHelper.LogWarning($"Не удалось удалить файл {path}");
+                return false;
             }
+
             // The service reports a failed or cancelled download by this event, not by an exception.
             AsyncCompletedEventArgs? completed = null;
             EventHandler<AsyncCompletedEventArgs> onCompleted = (_, e) => completed = e;

@@ -19,7 +19,6 @@ namespace OfflinePatcher.Core
         public static async Task<string> DownloadUpdateFile(string updateUrl)
         {
 
-            string dir = AppSettings.UpdatesFolderPath;
             string path = AppSettings.UpdatesFolderPath;
 
             string fileName = await NetworkManager.GetFileName(updateUrl);
@@ -36,12 +35,10 @@ namespace OfflinePatcher.Core
             {
                 await FileUtil.UnlockFile(downloadPath);
                 File.Delete(downloadPath);
-            };
+            }
 
 
             var totalSpaceNeedBytes = sizeOfCurrentPatch * 2;
-
-            var freeSpace = DriveManager.GetFreeSpace(downloadPath);
 
             if (!DriveManager.IsSpaceDriveAvailable(totalSpaceNeedBytes, downloadPath))
                 throw new Exception("Недостаточно места!");

@@ -97,7 +97,7 @@ public class ProgressBarWindowViewModel : ViewModelBase
 
     private async Task InstallUpdates()
     {
-        var totalSize = (long)0;
+        long totalSize = 0;
         var updateEntries = new Dictionary<string, long>();
         foreach (var filename in product.Updates)
         {
@@ -252,14 +252,12 @@ public class ProgressBarWindowViewModel : ViewModelBase
         var urlListToCountSize = new HashSet<string>();
         foreach (var key in distinctFullUpdates.Keys)
         {
-            var url = key;
-            urlListToCountSize.Add(url);
+            urlListToCountSize.Add(key);
         }
 
         var (allSize, _) = 
             await DownloadHelper.GetAllDownloadsSize(urlListToCountSize, distinctDistrNames);
 
-        var freeSpace = DriveManager.GetFreeSpace(AppSettings.UpdatesFolderPath);
         if (!DriveManager.IsSpaceDriveAvailable(allSize, AppSettings.UpdatesFolderPath))
             throw new Exception("Недостаточно места!");
 
@@ -294,9 +292,8 @@ public class ProgressBarWindowViewModel : ViewModelBase
         var distrFolder = AppSettings.DistrFolderPath;
         foreach (var distrUpdate in distinctDistrNames)
         {
-            var distrUrlRaw = distrUpdate;
-            LogHelper.LogInfo($"Начало скачивания дистрибутива {distrUrlRaw}");
-            var distrUrl = DownloadHelper.GetDistrUrl(distrUrlRaw);
+            LogHelper.LogInfo($"Начало скачивания дистрибутива {distrUpdate}");
+            var distrUrl = DownloadHelper.GetDistrUrl(distrUpdate);
 
             var name = await NetworkManager.GetFileName(distrUrl);
             var pathWithName = Path.Combine(distrFolder, name);
@@ -305,7 +302,7 @@ public class ProgressBarWindowViewModel : ViewModelBase
 
             completedProgress += currentFileSize;
             SetProgressValue(completedProgress);
-            LogHelper.LogInfo($"Дистрибутив {distrUrlRaw} успешно загружен по пути {pathWithName}");
+            LogHelper.LogInfo($"Дистрибутив {distrUpdate} успешно загружен по пути {pathWithName}");
         }
 
         //add to product patch and distr
@@ -334,7 +331,7 @@ public class ProgressBarWindowViewModel : ViewModelBase
     {
         ProgressValue = newValue;
 
-        var result = ((double)ProgressValue / (double)MaxProgressValue) * 100.0;
+        var result = (double)ProgressValue / MaxProgressValue * 100.0;
         var displayValue = $"{Math.Round(result):N0}";
         ProgressText = $"{displayValue} %";
     }
